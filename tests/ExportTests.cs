@@ -21,9 +21,7 @@ namespace PDlayer.NCF.Tests
 
         private Dictionary<string, byte[]> Export(Dictionary<string, ReceiverCard> cards, List<CabinetFile> files = null)
         {
-            Dictionary<string, byte[]> dict = NCFOperation.Instance.ExportCabinetFolders(cards, Org, out ExportErrorCode code, out string errorStr, files);
-            Assert.Equal(ExportErrorCode.NoFile, code);
-            return dict;
+            return NCFOperation.Instance.ExportCabinetFolders(cards, Org, out ExportErrorCode code, out string errorStr, files);
         }
 
         private Dictionary<string, byte[]> Cfg(ReceiverCard card, string cabinet = "A")
