@@ -4,8 +4,8 @@
 using System;
 using System.IO;
 using FrameWork.GlobalCommon.CommonClass.Authorize;
-using Newtonsoft.Json;
 using Nova.SampleFrameWork.Common;
+using Nova.SampleFrameWork.Utilities;
 
 namespace FrameWork.GlobalCommon
 {
@@ -16,7 +16,7 @@ namespace FrameWork.GlobalCommon
         /// </summary>
         public static void SaveReceiverCard<T>(T card)
         {
-            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReceiverCard.json"), JsonConvert.SerializeObject(card));
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReceiverCard.json"), JsonUtils.ToJson(card));
         }
     }
 }

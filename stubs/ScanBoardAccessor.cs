@@ -4,7 +4,7 @@
 // frequency and parameters.
 using System.Text;
 using ChipCommon;
-using Newtonsoft.Json;
+using Nova.SampleFrameWork.Utilities;
 
 namespace ScanBoardAccessor.Opration
 {
@@ -28,7 +28,7 @@ namespace ScanBoardAccessor.Opration
         private static byte[] Build(string format, bool isMode, bool isSend)
         {
             var chip = ConstValue.NowSelectChipCommon;
-            return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new
+            return Encoding.UTF8.GetBytes(JsonUtils.ToJson(new
             {
                 format,
                 isMode,
