@@ -201,8 +201,12 @@ namespace PDlayer.NCF
             // This is called after the config is built, because it receives cfg.baseInfo.
             CnovertNCPsoft.Instance.SetNCPsoft(card, _nCFExtend, cfg.baseInfo);
             // Switches to mode 0 before the bin is produced. BinOperate takes no card argument and
-            // works from the globally selected chip, which ChangeCardMode sets.
-            ChangeCardMode(card, 0);
+            // works from the globally selected chip, which ChangeCardMode sets. A card with no
+            // chips keeps the current selection.
+            if (card.ChipList != null && card.ChipList.Count > 0)
+            {
+                ChangeCardMode(card, 0);
+            }
             // The entry name uses the same mode test as filebin: .bin for MX and .tlvBin
             // otherwise. The manifest file list in GetCfgRootInfo uses .bin for anything other
             // than CX, so the two can disagree for modes that are neither MX nor CX.
@@ -319,9 +323,7 @@ namespace PDlayer.NCF
                 {
                     root.baseInfo.cardModel = cardIni?.basicInfo?.type;
                     root.baseInfo.moduleID = cardIni?.basicInfo?.moduleID;
-                    // If dataVersion is null, TrimStart throws, and the remaining fields,
-                    // including curModeName, are left unset.
-                    root.baseInfo.firmwareVersion = cardIni?.data?.dataVersion.TrimStart('V', 'v'); ;
+                    root.baseInfo.firmwareVersion = cardIni?.data?.dataVersion?.TrimStart('V', 'v'); ;
                     root.baseInfo.firmwareNote = cardIni?.data?.dataNote;
                     // frameDelay defaults to 1 when the ini has no data section.
                     root.baseInfo.frameDelay = cardIni?.data == null ? 1 : cardIni.data.frameDelay;

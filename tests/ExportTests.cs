@@ -49,6 +49,13 @@ namespace PDlayer.NCF.Tests
                     Assert.Equal(isNcp, program.CompressedLength >= program.Length);
                 }
             }
+            // A card with an empty or no chip list still exports.
+            foreach (List<object> chips in new[] { new List<object>(), null })
+            {
+                ReceiverCard card = Card();
+                card.ChipList = chips;
+                Assert.True(NCFOperation.Instance.ExportCabinetList(new Dictionary<string, ReceiverCard> { ["A"] = card }, false, Path.Combine(Dir, "chipless.ncf"), Org, out ExportErrorCode code, out string errorStr, null));
+            }
         }
 
         [Fact]
