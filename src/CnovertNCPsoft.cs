@@ -35,8 +35,7 @@ namespace PDlayer.NCF
                 card.NcpSpace.CabinetSolutionTypeId = cabinetSolutionTypeId;
                 try
                 {
-                    string[] Version = new string[4];
-                    Version = card.Program.Version.TrimStart(new char[] { 'V', 'v' }).Split('.');
+                    string[] Version = card.Program.Version.TrimStart(new char[] { 'V', 'v' }).Split('.');
                     // Each part is cast straight to a byte, so 300 becomes 44 with no error.
                     card.NcpSpace.NcpMajorVerSion = (byte)Convert.ToInt32(Version[0]);
                     card.NcpSpace.NcpMinorVerSion = (byte)Convert.ToInt32(Version[1]);
@@ -56,7 +55,7 @@ namespace PDlayer.NCF
                 }
 
                 // A non-zero NewStatus takes precedence over the Status text.
-                if ((int)baseInfo.NewStatus != 0)
+                if (baseInfo.NewStatus != 0)
                 {
                     card.NcpSpace.NCPStatus = (byte)baseInfo.NewStatus;//NCPStatus保存软件状态
                 }
