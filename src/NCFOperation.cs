@@ -323,7 +323,7 @@ namespace PDlayer.NCF
                 {
                     root.baseInfo.cardModel = cardIni?.basicInfo?.type;
                     root.baseInfo.moduleID = cardIni?.basicInfo?.moduleID;
-                    root.baseInfo.firmwareVersion = cardIni?.data?.dataVersion?.TrimStart('V', 'v'); ;
+                    root.baseInfo.firmwareVersion = cardIni?.data?.dataVersion?.TrimStart('V', 'v');
                     root.baseInfo.firmwareNote = cardIni?.data?.dataNote;
                     // frameDelay defaults to 1 when the ini has no data section.
                     root.baseInfo.frameDelay = cardIni?.data == null ? 1 : cardIni.data.frameDelay;
@@ -574,8 +574,7 @@ namespace PDlayer.NCF
             // been filled in.
             dic.Add("config.json", Encoding.UTF8.GetBytes(JsonUtils.ToJsonAndFormat(mutiModeFile)));
 
-            byte[] tmp = ZipUtils.CompressionData(dic, null, 0, Encoding.UTF8);
-            return tmp;
+            return ZipUtils.CompressionData(dic, null, 0, Encoding.UTF8);
         }
 
         /// <summary>
