@@ -7,7 +7,7 @@ using ChipCommon.Model;
 using Nova.DMLayer.Object.ScanBoard;
 using Xunit;
 
-// The jobs share static state: the selected card and chip, and the library paths.
+// The tests share static state: the selected card and chip, and the library paths.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace PDlayer.NCF.Tests
